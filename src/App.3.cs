@@ -399,7 +399,7 @@ namespace Jaltador
                 {
                     Task probe = null;
                     // A synchronous throw leaves probe null, which counts as no internet.
-                    try { probe = client.ConnectAsync("203.0.113.10", 443); } catch { }
+                    try { probe = client.ConnectAsync(probeHost, 443); } catch { }
                     float until = Time.realtimeSinceStartup + 5;
                     while (probe != null && !probe.IsCompleted && Time.realtimeSinceStartup < until) yield return null;
                     // A reachable outside host means the server, not the phone, is down, so the

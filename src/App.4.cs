@@ -73,9 +73,11 @@ public sealed partial class App : MonoBehaviour {
       float h = Mathf.Min(90f, (layoutHeight - yy - 55) / 4f);
       Button(page, "ساخت بازی خصوصی", x, yy, bw, h, CreateDialog); Button(page, "پیوستن به بازی خصوصی", x, yy + h + 12, bw, h, JoinDialog);
       Button(page, "بازی عمومی ۱۰ سکه", x, yy + 2 * (h + 12), bw, h, () => ModeDialog(true), true);
+      Button(page, "سفر به شهرهای ایران", x, yy + 3 * (h + 12), bw, h, SoloDialog);
     } else {
       Button(page, "ساخت بازی خصوصی", x, yy, bw * .48f, 95f, CreateDialog); Button(page, "پیوستن به بازی خصوصی", x + bw * .52f, yy, bw * .48f, 95f, JoinDialog);
       Button(page, "بازی عمومی ۱۰ سکه", x, yy + 120f, bw, 100f, () => ModeDialog(true), true);
+      Button(page, "سفر به شهرهای ایران", x, yy + 232f, bw, 66f, SoloDialog);
     }
   }
 

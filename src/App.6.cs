@@ -341,7 +341,7 @@ public sealed partial class App : MonoBehaviour
         Label(overlay, "نسخه برنامه: " + Application.version, 70, 620, 860, 65, 30, muted);
         var profile = state?["profile"]; AvatarView(overlay, I(profile, "avatar"), 390, 180, 200);
         Label(overlay, S(profile, "name"), 70, 395, 860, 80, 42, ink);
-        Button(overlay, "انتخاب چهره", 70, 500, 400, 90, AvatarPicker, false, true); Button(overlay, "تغییر نام • ۱۰ سکه", 500, 500, 430, 90, () => NamePicker(0), false, true);
+        Button(overlay, "انتخاب چهره", 70, 500, 270, 90, AvatarPicker, false, true); Button(overlay, "انتخاب مهره", 355, 500, 270, 90, PieceDialog, false, true); Button(overlay, "تغییر نام • ۱۰ سکه", 640, 500, 290, 90, () => NamePicker(0), false, true);
         Label(overlay, "بلندی صدای بازی", 70, 720, 860, 70, 35, ink);
         var volumeValue = Label(overlay, Persian.Digits(Mathf.RoundToInt(PlayerPrefs.GetFloat("soundVolume", 1) * 100)) + "٪", 70, 810, 860, 65, 30, gold);
         // The slider is 0–100 but stored as 0–1. Zero also sets the muted flag.

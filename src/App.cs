@@ -20,6 +20,7 @@ namespace Jaltador
         Newtonsoft.Json.Linq.JObject state, room;
         Newtonsoft.Json.Linq.JArray board;
         string token, endpoint;
+        string probeHost = "203.0.113.10";
         TimeSpan serverOffset;
         int fee;
         bool busy;
@@ -104,6 +105,7 @@ namespace Jaltador
             token = PlayerPrefs.GetString("session", "");
             TextAsset config = Resources.Load<TextAsset>("config");
             endpoint = config ? Newtonsoft.Json.Linq.JObject.Parse(config.text).Value<string>("serverUrl") : "https://game-server.example";
+            if (config) probeHost = Newtonsoft.Json.Linq.JObject.Parse(config.text).Value<string>("probeHost") ?? probeHost;
             // Trailing slashes are trimmed because every request path starts with "/".
             endpoint = endpoint.TrimEnd('/');
             StartCoroutine(Boot());

@@ -1,0 +1,121 @@
+// Runs the game as a person would: the player on the engine stand-in, against the server
+// stand-in started in this process, with frames stepped fast.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Jaltador.Tests;
+
+public static class Game
+{
+    static GameServer.Server server;
+    public static readonly GameServer.Options Options = new();
+    public static TimeSpan Clock;
+    static readonly Queue<int> dice = new();
+
+    [DllImport("libc")]
+    static extern int setenv(string name, string value, int overwrite);
+
+    /// <summary>
+    /// A random source whose dice come from the test while it has some queued.
+    /// </summary>
+    sealed class Dice : System.Random
+    {
+        public override int Next(int min, int max) => min == 1 && max == 7 && dice.Count > 0 ? dice.Dequeue() : base.Next(min, max);
+    }
+
+    /// <summary>
+    /// A fresh server (its state forgotten) with the current options.
+    /// </summary>
+    public static void Restart()
+    {
+        server?.Stop();
+        server = new GameServer.Server(Options) { Now = () => DateTimeOffset.UtcNow + Clock };
+        typeof(GameServer.Server).GetField("random", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(server, new Dice());
+        server.Start();
+    }
+
+    public static void StopServer() => server.Stop();
+    public static void ResumeServer() => server.Start();
+
+    /// <summary>
+    /// The newest room on the server, to arrange a situation in it.
+    /// </summary>
+    internal static GameServer.Room Room =>
+        ((Dictionary<string, GameServer.Room>)typeof(GameServer.Server).GetField("rooms", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).Values.Last();
+
+    public static void Roll(params int[] values) { foreach (int v in values) dice.Enqueue(v); }
+
+    /// <summary>
+    /// A new start of the game on a device, with its preferences folder (new ones by default).
+    /// </summary>
+    public static Player Start(string device = null, string preferences = null, Action<GameServer.Options> server = null)
+    {
+        var defaults = new GameServer.Options();
+        Options.LatestCode = defaults.LatestCode; Options.LatestName = defaults.LatestName; Options.Mandatory = false; Options.MinCode = 0; Options.Epoch = defaults.Epoch;
+        server?.Invoke(Options);
+        Clock = TimeSpan.Zero; dice.Clear();
+        if (Game.server == null) Restart();
+        preferences ??= Directory.CreateTempSubdirectory().FullName;
+        Environment.SetEnvironmentVariable("ADVAPI32_ROOT", preferences);
+        setenv("ADVAPI32_ROOT", preferences, 1);
+        Environment.SetEnvironmentVariable("UNITY_DEVICE_ID", device ?? Guid.NewGuid().ToString());
+        return new Player();
+    }
+
+    /// <summary>
+    /// Steps frames until the condition holds; fails with the screen when it does not in time.
+    /// </summary>
+    public static void Until(this Player p, Func<bool> condition, double seconds = 20)
+    {
+        var end = DateTime.UtcNow.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > end) Assert.Fail("Timed out; " + p.Screen());
+            for (int i = 0; i < 4; i++) { p.Frame(); Thread.Sleep(1); }
+        }
+    }
+
+    public static void Frames(this Player p, int count) { for (int i = 0; i < count; i++) { p.Frame(); Thread.Sleep(1); } }
+
+    /// <summary>
+    /// Whether a visible text's raw value (its object's name) or a control holds this text.
+    /// </summary>
+    public static bool Shows(this Player p, string text) =>
+        p.Items().Any(i => i is Text t ? t.name.Contains(text) : ((Player.Control)i).Label.Contains(text) || ((Player.Control)i).Name.Contains(text));
+
+    public static void See(this Player p, string text, double seconds = 20) => p.Until(() => p.Shows(text), seconds);
+
+    /// <summary>
+    /// Waits for an enabled control by name or label, then taps it.
+    /// </summary>
+    public static void Press(this Player p, string name)
+    {
+        p.Until(() => p.Controls().Any(c => (c.Name == name || c.Label == name) && c.Enabled));
+        Assert.True(p.Click(name));
+        p.Frames(3);
+    }
+
+    public static string Text(this Player p, string prefix) =>
+        p.Items().OfType<Text>().Select(t => t.name).First(n => n.StartsWith(prefix));
+
+    /// <summary>
+    /// Signs in from the welcome screen and skips the onboarding, ending on the home page.
+    /// </summary>
+    public static Player Home(this Player p)
+    {
+        p.Press("ورود و ادامه بازی");
+        p.Press("رد کردن آموزش");
+        p.See("درود، ");
+        return p;
+    }
+}
