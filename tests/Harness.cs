@@ -6,7 +6,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Net.Http;
+using System.Text;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -18,7 +21,8 @@ namespace Jaltador.Tests;
 public static class Game
 {
     static GameServer.Server server;
-    public static readonly GameServer.Options Options = new();
+    public static readonly GameServer.Options Options = new() { Port = new Uri(Config.Value<string>("serverUrl")).Port };
+    static JObject Config => JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "config.json")));
     public static TimeSpan Clock;
     static readonly Queue<int> dice = new();
 
@@ -60,7 +64,7 @@ public static class Game
     /// </summary>
     public static Player Start(string device = null, string preferences = null, Action<GameServer.Options> server = null)
     {
-        var defaults = new GameServer.Options();
+        var defaults = new GameServer.Options { Port = Options.Port };
         Options.LatestCode = defaults.LatestCode; Options.LatestName = defaults.LatestName; Options.Mandatory = false; Options.MinCode = 0; Options.Epoch = defaults.Epoch;
         server?.Invoke(Options);
         Clock = TimeSpan.Zero; dice.Clear();
@@ -100,7 +104,10 @@ public static class Game
     /// </summary>
     public static void Press(this Player p, string name)
     {
-        p.Until(() => p.Controls().Any(c => (c.Name == name || c.Label == name) && c.Enabled));
+        // A reply that lands between press and release redraws the page, so a tap waits until no
+        // request has been out for a dozen frames.
+        int quiet = 0;
+        p.Until(() => (quiet = Host.PendingRequests == 0 ? quiet + 1 : 0) > 2 && p.Controls().Any(c => (c.Name == name || c.Label == name) && c.Enabled));
         Assert.True(p.Click(name));
         p.Frames(3);
     }
@@ -117,5 +124,38 @@ public static class Game
         p.Press("رد کردن آموزش");
         p.See("درود، ");
         return p;
+    }
+
+    /// <summary>
+    /// Starts a solo game on Tehran from the home page's map.
+    /// </summary>
+    public static Player Solo(this Player p)
+    {
+        p.Press("Region 0");
+        p.See("نوبت شماست");
+        return p;
+    }
+}
+
+/// <summary>
+/// Another person's device, talking to the server as the client does, for a second seat.
+/// </summary>
+public sealed class Device
+{
+    static readonly HttpClient http = new();
+    readonly string token;
+
+    public Device(string key = null) => token = Send("POST", "/api/auth/device", new JObject { ["key"] = key ?? Guid.NewGuid().ToString() }).Value<string>("token");
+
+    public JObject Send(string method, string path, JObject body = null)
+    {
+        var request = new HttpRequestMessage(new HttpMethod(method), "http://127.0.0.1:" + Game.Options.Port + path);
+        request.Headers.Add("X-App-Version", "18");
+        if (token != null) request.Headers.Add("Authorization", "Bearer " + token);
+        if (body != null) request.Content = new StringContent(body.ToString(), Encoding.UTF8, "application/json");
+        var response = http.Send(request);
+        var answer = JObject.Parse(response.Content.ReadAsStringAsync().Result);
+        Assert.True(response.IsSuccessStatusCode, answer.ToString());
+        return answer;
     }
 }

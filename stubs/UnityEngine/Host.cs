@@ -20,6 +20,7 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> messages = new();
         internal static int width = 1080, height = 1920;
         public static bool QuitRequested { get; internal set; }
+        public static int PendingRequests => requests.Count;
         public static int ExitCode { get; internal set; }
 
         /// <summary>
