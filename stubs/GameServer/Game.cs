@@ -212,7 +212,7 @@ public sealed partial class Server
             if (room.Trade != null && now >= room.Trade.ExpiresAt) CloseTrade(room, false, "مهلت معامله تمام شد");
             if (room.Auction == null && room.Trade == null && room.MediaPause == null && now >= room.TurnDeadline)
             {
-                Log(room, "زمان نوبت " + room.Current.Name + " تمام شد");
+                Log(room, "زمان نوبت تمام شد: " + room.Current.Name);
                 NextTurn(room);
             }
             AfterAction(room);
