@@ -135,6 +135,42 @@ public static class Game
         p.See("نوبت شماست");
         return p;
     }
+
+    /// <summary>
+    /// Changes the newest room under the server's lock, so no answer is being written meanwhile.
+    /// </summary>
+    internal static void Arrange(Action<GameServer.Room> change)
+    {
+        lock (typeof(GameServer.Server).GetField("gate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)) change(Room);
+    }
+
+    /// <summary>
+    /// What the engine printed (sounds, video) while the action ran.
+    /// </summary>
+    public static string Output(Action action)
+    {
+        var before = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try { action(); }
+        finally { Console.SetOut(before); }
+        return output.ToString();
+    }
+
+    /// <summary>
+    /// Creates a private room from the home page, seats a friend's device and starts the game.
+    /// </summary>
+    public static Device Private(this Player p)
+    {
+        p.Press("ساخت بازی خصوصی");
+        p.Press("ساخت اتاق • ۱ سکه");
+        p.See("کد اتاق");
+        var friend = new Device();
+        friend.Send("POST", "/api/join", new JObject { ["roomId"] = Room.Id, ["password"] = Room.Password });
+        p.Press("شروع بازی");
+        p.See("نوبت شماست");
+        return friend;
+    }
 }
 
 /// <summary>
