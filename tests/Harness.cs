@@ -135,6 +135,24 @@ public static class Game
         p.See("نوبت شماست");
         return p;
     }
+
+    /// <summary>
+    /// The newest profile on the server (the last sign-in), once its first daily gift is paid and
+    /// no request is out, to arrange it.
+    /// </summary>
+    internal static GameServer.Profile Profile(this Player p)
+    {
+        var me = ((List<GameServer.Profile>)typeof(GameServer.Server).GetField("profiles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).Last();
+        p.Until(() => me.LastDaily != null && Host.PendingRequests == 0);
+        return me;
+    }
+
+    public static bool Enabled(this Player p, string name) => p.Controls().First(c => c.Name == name || c.Label == name).Enabled;
+
+    /// <summary>
+    /// The game started again on the device and preferences of the last start, as a person reopens it.
+    /// </summary>
+    public static Player Reopen() => Start(Environment.GetEnvironmentVariable("UNITY_DEVICE_ID"), Environment.GetEnvironmentVariable("ADVAPI32_ROOT"));
 }
 
 /// <summary>
