@@ -17,7 +17,7 @@ public class StartTests
     {
         var p = Game.Start();
         p.See("ورود و ادامه بازی");
-        Assert.True(p.Shows("به مونوپلی در ایران خوش آمدید"));
+        p.See("به مونوپلی در ایران خوش آمدید");
     }
 
     [Fact]
