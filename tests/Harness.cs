@@ -107,7 +107,9 @@ public static class Game
         // A reply that lands between press and release redraws the page, so a tap waits until no
         // request has been out for a dozen frames.
         int quiet = 0;
-        p.Until(() => (quiet = Host.PendingRequests == 0 ? quiet + 1 : 0) > 2 && p.Controls().Any(c => (c.Name == name || c.Label == name) && c.Enabled));
+        bool Named(Player.Control c) => c.Name == name || c.Label == name;
+        p.Until(() => (quiet = Host.PendingRequests == 0 ? quiet + 1 : 0) > 2 && (p.Controls().Any(c => Named(c) && c.Enabled)
+            || !p.Controls().Any(Named) && p.Items().OfType<Text>().Any(t => t.name == name)));
         Assert.True(p.Click(name));
         p.Frames(3);
     }

@@ -11,13 +11,6 @@ namespace Jaltador.Tests;
 
 public class HomeTests
 {
-    static void TapRegion(Player p, int id)
-    {
-        p.Until(() => Host.PendingRequests == 0 && p.Shows("درود، "));
-        Assert.True(p.Click("Region " + id));
-        p.Frames(3);
-    }
-
     [Fact]
     public void HomeShowsProfileAndReflowsBetweenNarrowAndWide()
     {
@@ -173,16 +166,16 @@ public class HomeTests
     {
         var p = Game.Start().Home();
         var me = p.Profile();
-        TapRegion(p, 3);
+        p.Press("Region 3");
         p.See("مشهد");
         Assert.False(p.Enabled("باز کردن منطقه • ۱۰۰۰ سکه"));
         me.Gold = 1500;
         p = Game.Reopen();
-        TapRegion(p, 3);
+        p.Press("Region 3");
         p.Press("باز کردن منطقه • ۱۰۰۰ سکه");
         p.See("منطقه باز شد");
         Assert.Equal(500, me.Gold);
-        TapRegion(p, 3);
+        p.Press("Region 3");
         p.See("نوبت شماست");
         Assert.Equal(3, Game.Room.CityLevel);
     }
