@@ -135,6 +135,21 @@ public static class Game
         p.See("نوبت شماست");
         return p;
     }
+
+    /// <summary>
+    /// Creates a private room from the home page, seats a friend's device and starts the game.
+    /// </summary>
+    public static Device Friend(this Player p)
+    {
+        p.Press("ساخت بازی خصوصی");
+        p.Press("ساخت اتاق • ۱ سکه");
+        p.See("کد اتاق");
+        var friend = new Device();
+        friend.Send("POST", "/api/join", new JObject { ["roomId"] = Room.Id, ["password"] = Room.Password });
+        p.Press("شروع بازی");
+        p.See("نوبت شماست");
+        return friend;
+    }
 }
 
 /// <summary>
