@@ -7,34 +7,9 @@ namespace Jaltador;
 /// One face per chat message, in ChatMenu's order: 0 deal, 1 agreed, 2 no thanks, 3 hurry, 4 smirk,
 /// 5 sad, 6 angry.
 /// </summary>
-public sealed class ChatSticker : MaskableGraphic
+public sealed class ChatSticker : ShapeGraphic
 {
     public int Kind;
-    VertexHelper mesh;
-    Rect area;
-    Vector2 P(float x, float y) => new(area.x + x * area.width, area.y + y * area.height);
-    void Poly(Color c, params Vector2[] points)
-    {
-        int first = mesh.currentVertCount;
-        foreach (var p in points) mesh.AddVert(P(p.x, p.y), c, Vector2.zero);
-        for (int i = 1; i < points.Length - 1; i++) mesh.AddTriangle(first, first + i, first + i + 1);
-    }
-    void Oval(float x, float y, float w, float h, Color c)
-    {
-        int first = mesh.currentVertCount;
-        mesh.AddVert(P(x, y), c, Vector2.zero);
-        for (int i = 0; i <= 40; i++)
-        {
-            float a = i * Mathf.PI / 20;
-            mesh.AddVert(P(x + Mathf.Cos(a) * w, y + Mathf.Sin(a) * h), c, Vector2.zero);
-            if (i > 0) mesh.AddTriangle(first, first + i, first + i + 1);
-        }
-    }
-    void Line(float ax, float ay, float bx, float by, float width, Color c)
-    {
-        var side = new Vector2(by - ay, ax - bx).normalized * width / 2;
-        Poly(c, new(ax + side.x, ay + side.y), new(bx + side.x, by + side.y), new(bx - side.x, by - side.y), new(ax - side.x, ay - side.y));
-    }
     // A band along the circle round (x, y) from angle start to end (radians): smiles and frowns.
     void Arc(float x, float y, float r, float start, float end, float width, Color c)
     {

@@ -7,17 +7,8 @@ namespace Jaltador;
 /// A Tehran skyline at dusk for pages without the bundled artwork: the Alborz behind, the Milad
 /// tower, the Azadi tower and a turquoise dome among plain buildings.
 /// </summary>
-public sealed class CityArt : MaskableGraphic
+public sealed class CityArt : ShapeGraphic
 {
-    VertexHelper mesh;
-    Rect area;
-    Vector2 P(float x, float y) => new(area.x + x * area.width, area.y + y * area.height);
-    void Poly(Color c, params Vector2[] points)
-    {
-        int first = mesh.currentVertCount;
-        foreach (var p in points) mesh.AddVert(P(p.x, p.y), c, Vector2.zero);
-        for (int i = 1; i < points.Length - 1; i++) mesh.AddTriangle(first, first + i, first + i + 1);
-    }
     // A circle of radius r in width units; the height is scaled by the rect's aspect so it stays
     // round.
     void Disc(float x, float y, float r, Color c)

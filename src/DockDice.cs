@@ -6,28 +6,8 @@ namespace Jaltador;
 /// <summary>
 /// The dice button's face: an ivory die with a gold rim showing five, its centre pip in enamel red.
 /// </summary>
-public sealed class DockDice : MaskableGraphic
+public sealed class DockDice : ShapeGraphic
 {
-    VertexHelper mesh;
-    Rect area;
-    Vector2 P(float x, float y) => new(area.x + x * area.width, area.y + y * area.height);
-    void Poly(Color c, params Vector2[] points)
-    {
-        int first = mesh.currentVertCount;
-        foreach (var p in points) mesh.AddVert(P(p.x, p.y), c, Vector2.zero);
-        for (int i = 1; i < points.Length - 1; i++) mesh.AddTriangle(first, first + i, first + i + 1);
-    }
-    void Oval(float x, float y, float w, float h, Color c)
-    {
-        int first = mesh.currentVertCount;
-        mesh.AddVert(P(x, y), c, Vector2.zero);
-        for (int i = 0; i <= 40; i++)
-        {
-            float a = i * Mathf.PI / 20;
-            mesh.AddVert(P(x + Mathf.Cos(a) * w, y + Mathf.Sin(a) * h), c, Vector2.zero);
-            if (i > 0) mesh.AddTriangle(first, first + i, first + i + 1);
-        }
-    }
     // A square inset from the rect's edges with corners of the given radius: two crossing bars and
     // a disc in each corner. dy lifts it.
     void Rounded(float inset, float radius, float dy, Color c)

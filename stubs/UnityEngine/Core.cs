@@ -41,8 +41,6 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object =>
             Host.roots.ToArray().SelectMany(r => r.GetComponentsInChildren<T>(true)).FirstOrDefault();
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-
         /// <summary>
         /// Clones the hierarchy. Serialized fields are copied (public or [SerializeField] ones of
         /// the game's classes, the engine's own state but what is marked [NonSerialized]);
@@ -222,13 +220,9 @@ namespace UnityEngine
             Host.Resume(coroutine);
             return coroutine;
         }
-        public void StopCoroutine(Coroutine coroutine) { if (coroutine != null) coroutine.done = true; }
-        public void StopAllCoroutines() { foreach (var c in Host.coroutines) if (c.owner == this) c.done = true; }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly Stack<IEnumerator> stack = new();
         internal MonoBehaviour owner;
@@ -252,7 +246,7 @@ namespace UnityEngine
         public override bool keepWaiting => Time.realtimeSinceStartup < until;
     }
 
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
         internal Func<bool> finished;
         public bool isDone => finished();
@@ -305,15 +299,6 @@ namespace UnityEngine
             foreach (var part in path.Split('/')) { t = t.children.FirstOrDefault(c => c.name == part); if (t == null) return null; }
             return t;
         }
-        public int GetSiblingIndex() => parentTransform?.children.IndexOf(this) ?? Host.roots.IndexOf(gameObject);
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTransform == null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Insert(Mathf.Clamp(index, 0, parentTransform.children.Count), this);
-        }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public bool IsChildOf(Transform other) { for (var t = this; t != null; t = t.parent) if (t == other) return true; return false; }
 
         public Vector3 position

@@ -186,7 +186,7 @@ namespace UnityEngine
         /// The topmost raycast target under a screen point whose canvas has a raycaster, as
         /// Unity's GraphicRaycaster picks it.
         /// </summary>
-        public static GameObject Raycast(Vector2 point)
+        internal static GameObject Raycast(Vector2 point)
         {
             var order = DrawOrder();
             for (int i = order.Count - 1; i >= 0; i--)

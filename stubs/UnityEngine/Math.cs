@@ -28,7 +28,6 @@ namespace UnityEngine
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
         public static Vector2 Scale(Vector2 a, Vector2 b) => new(a.x * b.x, a.y * b.y);
         public static Vector2 Max(Vector2 a, Vector2 b) => new(Math.Max(a.x, b.x), Math.Max(a.y, b.y));
-        public static Vector2 Min(Vector2 a, Vector2 b) => new(Math.Min(a.x, b.x), Math.Min(a.y, b.y));
         public override string ToString() => $"({x:0.##}, {y:0.##})";
     }
 
@@ -48,7 +47,6 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Vector3 v && v == this;
         public override int GetHashCode() => HashCode.Combine(x, y, z);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
         public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
     }
 
@@ -72,11 +70,6 @@ namespace UnityEngine
             Quaternion qx = new(MathF.Sin(ex * r), 0, 0, MathF.Cos(ex * r)), qy = new(0, MathF.Sin(ey * r), 0, MathF.Cos(ey * r)), qz = new(0, 0, MathF.Sin(ez * r), MathF.Cos(ez * r));
             return qy * qx * qz;
         }
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
-        /// <summary>
-        /// Only the z angle is read back; the UI turns about z alone.
-        /// </summary>
-        public Vector3 eulerAngles => new(0, 0, (MathF.Atan2(2 * (w * z + x * y), 1 - 2 * (y * y + z * z)) * 180 / MathF.PI + 360) % 360);
         public static Quaternion Inverse(Quaternion q) => new(-q.x, -q.y, -q.z, q.w);
         public static Quaternion operator *(Quaternion a, Quaternion b) => new(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
@@ -102,8 +95,6 @@ namespace UnityEngine
             t = Mathf.Clamp01(t);
             return new(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
         }
-        public static Color operator *(Color x, Color y) => new(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
-        public static Color operator *(Color x, float d) => new(x.r * d, x.g * d, x.b * d, x.a * d);
         public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
         public static bool operator !=(Color x, Color y) => !(x == y);
         public override bool Equals(object o) => o is Color c && c == this;
@@ -145,7 +136,6 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new(xmin, ymin, xmax - xmin, ymax - ymin);
         public Vector2 position => new(x, y);
         public Vector2 size => new(width, height);
@@ -157,7 +147,6 @@ namespace UnityEngine
         public float xMax => x + width;
         public float yMax => y + height;
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-        public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
         public override string ToString() => $"(x:{x:0.##}, y:{y:0.##}, width:{width:0.##}, height:{height:0.##})";
     }
 
@@ -180,16 +169,11 @@ namespace UnityEngine
         public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = -2 * t * t * t + 3 * t * t; return to * t + from * (1 - t); }
         public static float Sin(float v) => MathF.Sin(v);
         public static float Cos(float v) => MathF.Cos(v);
-        public static float Atan2(float y, float x) => MathF.Atan2(y, x);
         public static float Sqrt(float v) => MathF.Sqrt(v);
         public static float Pow(float v, float p) => MathF.Pow(v, p);
-        public static float Floor(float v) => MathF.Floor(v);
         public static float Ceil(float v) => MathF.Ceiling(v);
-        public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0, length);
-        public static float PingPong(float t, float length) { t = Repeat(t, length * 2); return length - Abs(t - length); }
         public static int RoundToInt(float v) => (int)MathF.Round(v, MidpointRounding.ToEven);
         public static int CeilToInt(float v) => (int)MathF.Ceiling(v);
-        public static int FloorToInt(float v) => (int)MathF.Floor(v);
     }
 
     public static class Random
@@ -197,6 +181,5 @@ namespace UnityEngine
         static readonly System.Random source = new();
         public static int Range(int min, int max) => source.Next(min, max);
         public static float Range(float min, float max) => min + (float)source.NextDouble() * (max - min);
-        public static float value => (float)source.NextDouble();
     }
 }

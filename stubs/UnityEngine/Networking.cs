@@ -40,7 +40,7 @@ namespace UnityEngine.Networking
             if (timeout > 0) cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
             sending = client.SendAsync(message, cancel.Token);
             Host.requests.Add(this);
-            return new UnityWebRequestAsyncOperation { webRequest = this, finished = () => isDone };
+            return new UnityWebRequestAsyncOperation { finished = () => isDone };
         }
 
         /// <summary>
@@ -76,7 +76,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class DownloadHandler

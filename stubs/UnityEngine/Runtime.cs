@@ -118,7 +118,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Values[key] = "i:" + value;
         public static void SetFloat(string key, float value) => Values[key] = "f:" + value.ToString(CultureInfo.InvariantCulture);
         public static void SetString(string key, string value) => Values[key] = "s:" + value;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
 
         public static void Save()
@@ -181,7 +180,6 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
         Color[] Pixels => pixels ??= new Color[width * height];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) Pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixels(Color[] colors) => Array.Copy(colors, Pixels, Pixels.Length);
         public void Apply() { }
 
@@ -206,11 +204,7 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector4 border { get; private set; }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
-            new() { texture = texture, rect = rect, border = border };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) => new();
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -229,17 +223,11 @@ namespace UnityEngine
         internal static Touch[] current = Array.Empty<Touch>();
         public static int touchCount => current.Length;
         public static Touch GetTouch(int index) => current[index];
-        public static Touch[] touches => current.ToArray();
     }
 
     public sealed class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-        public float length => samples / (float)frequency;
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new() { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new() { name = name };
         public bool SetData(float[] data, int offsetSamples) => true;
     }
 
@@ -248,11 +236,6 @@ namespace UnityEngine
     /// </summary>
     public sealed class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1;
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1) { if (!mute) Console.WriteLine($"[sound] {clip.name} {volume * volumeScale:0.##}"); }
-        public void Play() { if (clip) PlayOneShot(clip); }
+        public void PlayOneShot(AudioClip clip, float volumeScale = 1) => Console.WriteLine($"[sound] {clip.name} {volumeScale:0.##}");
     }
 }

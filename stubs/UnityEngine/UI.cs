@@ -17,8 +17,6 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; }
         public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
-        public bool isRootCanvas => !transform.parent || !transform.parent.GetComponentInParent<Canvas>();
-        public Canvas rootCanvas => isRootCanvas ? this : transform.parent.GetComponentInParent<Canvas>().rootCanvas;
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -42,7 +40,6 @@ namespace UnityEngine
         public bool richText;
         public HorizontalWrapMode horizontalOverflow;
         public VerticalWrapMode verticalOverflow;
-        public Vector2 generationExtents;
     }
 
     /// <summary>
@@ -79,12 +76,8 @@ namespace UnityEngine
         public float GetPreferredWidth(string text, TextGenerationSettings settings) =>
             text.Split('\n').Max(l => Width(l, settings.fontSize * Scale(settings))) / Scale(settings);
 
-        public float GetPreferredHeight(string text, TextGenerationSettings settings)
-        {
-            float size = settings.fontSize * Scale(settings);
-            int lines = settings.horizontalOverflow == HorizontalWrapMode.Wrap ? Wrap(text, size, settings.generationExtents.x * Scale(settings)).Count : text.Split('\n').Length;
-            return lines * LineHeight(size, settings.lineSpacing == 0 ? 1 : settings.lineSpacing) / Scale(settings);
-        }
+        public float GetPreferredHeight(string text, TextGenerationSettings settings) =>
+            text.Split('\n').Length * LineHeight(settings.fontSize * Scale(settings), settings.lineSpacing == 0 ? 1 : settings.lineSpacing) / Scale(settings);
 
         static float Scale(TextGenerationSettings s) => s.scaleFactor <= 0 ? 1 : s.scaleFactor;
     }
@@ -101,8 +94,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (var call in listeners.ToArray()) call(); }
     }
 
@@ -110,30 +101,20 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg0) { foreach (var call in listeners.ToArray()) call(arg0); }
     }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler { }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerDownHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler { void OnPointerUp(PointerEventData eventData); }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
         public Vector2 position { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public int pointerId { get; set; } = -1;
     }
 
     public abstract class UIBehaviour : MonoBehaviour
@@ -185,7 +166,7 @@ namespace UnityEngine.EventSystems
             else if (taps.Count > 0)
             {
                 var point = taps.Dequeue();
-                press = new PointerEventData(this) { position = point, pressPosition = point, pointerId = 0 };
+                press = new PointerEventData(this) { position = point };
                 var target = Host.Raycast(point);
                 pressed = Handler<IPointerDownHandler>(target);
                 pressedClick = Handler<IPointerClickHandler>(target);
@@ -217,7 +198,6 @@ namespace UnityEngine.UI
         internal readonly List<(Vector3 position, Color32 color, Vector2 uv)> vertices = new();
         internal readonly List<int> indices = new();
         public int currentVertCount => vertices.Count;
-        public int currentIndexCount => indices.Count;
         public void Clear() { vertices.Clear(); indices.Clear(); }
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0) => vertices.Add((position, color, uv0));
         public void AddTriangle(int a, int b, int c) => indices.AddRange(new[] { a, b, c });
@@ -234,10 +214,8 @@ namespace UnityEngine.UI
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => (RectTransform)transform;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public virtual Texture mainTexture => null;
 
         public virtual void SetVerticesDirty() => dirty = true;
-        public virtual void SetAllDirty() => dirty = true;
         protected override void OnEnable() => dirty = true;
 
         /// <summary>
@@ -265,7 +243,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public class Image : MaskableGraphic
@@ -273,7 +250,6 @@ namespace UnityEngine.UI
         public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
-        public override Texture mainTexture => sprite ? sprite.texture : null;
     }
 
     public class RawImage : MaskableGraphic
@@ -281,7 +257,6 @@ namespace UnityEngine.UI
         Texture image;
         public Texture texture { get => image; set { image = value; SetVerticesDirty(); } }
         public Rect uvRect { get; set; } = new(0, 0, 1, 1);
-        public override Texture mainTexture => image;
     }
 
     public class Text : MaskableGraphic
@@ -299,7 +274,6 @@ namespace UnityEngine.UI
         public bool resizeTextForBestFit { get; set; }
         public int resizeTextMinSize { get; set; } = 10;
         public int resizeTextMaxSize { get; set; } = 40;
-        public float preferredWidth => value.Split('\n').Max(l => TextGenerator.Width(l, fontSize));
         public float preferredHeight =>
             (horizontalOverflow == HorizontalWrapMode.Wrap ? TextGenerator.Wrap(value, fontSize, rectTransform.rect.width).Count : value.Split('\n').Length) * TextGenerator.LineHeight(fontSize, lineSpacing);
 
@@ -308,15 +282,13 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
-        public static ColorBlock defaultColorBlock => new() { normalColor = Color.white, highlightedColor = new Color(.96f, .96f, .96f), pressedColor = new Color(.78f, .78f, .78f), selectedColor = new Color(.96f, .96f, .96f), disabledColor = new Color(.78f, .78f, .78f, .5f), colorMultiplier = 1, fadeDuration = .1f };
+        public Color highlightedColor, pressedColor, disabledColor;
     }
 
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        public ColorBlock colors { get; set; }
         public Graphic targetGraphic { get; set; }
 
         /// <summary>

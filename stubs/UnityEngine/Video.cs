@@ -26,7 +26,6 @@ namespace UnityEngine.Video
         public uint width { get; private set; }
         public uint height { get; private set; }
         public ushort audioTrackCount { get; private set; }
-        public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
 
         public void Prepare() { fetch = UnityWebRequest.Get(url); fetch.SendWebRequest(); }
@@ -36,7 +35,6 @@ namespace UnityEngine.Video
             if (fetch == null || !fetch.isDone) return;
             var done = fetch; fetch = null;
             if (done.result != UnityWebRequest.Result.Success) { errorReceived?.Invoke(this, done.error); return; }
-            isPrepared = true;
             Console.WriteLine($"[video] {url} ready, {done.downloadHandler.data.Length} bytes");
             prepareCompleted?.Invoke(this);
         }
