@@ -34,12 +34,13 @@ public sealed class Player
         g.GetComponent<Selectable>() as Component ?? g.GetComponents<IPointerClickHandler>().OfType<Behaviour>().FirstOrDefault(b => b.isActiveAndEnabled);
 
     /// <summary>
-    /// What is on the screen, top layer first: the visible texts and the controls.
+    /// What is on the screen, top layer first, each layer in the order it was built: the visible
+    /// texts and the controls.
     /// </summary>
     public List<object> Items()
     {
         var items = new List<object>();
-        foreach (var g in Enumerable.Reverse(Host.DrawOrder()))
+        foreach (var g in Host.DrawOrder().GroupBy(d => d.layer).OrderByDescending(l => l.Key).SelectMany(l => l.Select(d => d.graphic)))
         {
             // A text inside a control shows as the control's label.
             if (g is Text t && t.text != "" && Host.Visible(t) && !(t.transform.parent && t.transform.parent.GetComponentInParent<Selectable>())) items.Add(t);

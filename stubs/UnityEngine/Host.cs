@@ -57,7 +57,7 @@ namespace UnityEngine
             foreach (var c in coroutines.ToArray()) if (!c.done && Time.frameCount >= c.resumeFrame) Resume(c);
             coroutines.RemoveAll(c => c.done);
             foreach (var b in behaviours) if (b.isActiveAndEnabled && b.started) Send(b, "LateUpdate");
-            foreach (var g in DrawOrder()) g.Rebuild();
+            foreach (var (_, g) in DrawOrder()) g.Rebuild();
             while (destroyQueue.Count > 0)
             {
                 var doomed = destroyQueue.ToArray();
@@ -167,7 +167,7 @@ namespace UnityEngine
         /// The enabled graphics under a canvas, in the order they are drawn: by canvas sorting
         /// order (a root canvas or an overriding one sets it), then by hierarchy.
         /// </summary>
-        public static List<Graphic> DrawOrder()
+        public static List<(int layer, Graphic graphic)> DrawOrder()
         {
             var found = new List<(int order, Graphic graphic)>();
             void Walk(Transform t, int order, bool underCanvas)
@@ -179,7 +179,7 @@ namespace UnityEngine
                 foreach (var child in t.children.ToArray()) Walk(child, order, underCanvas);
             }
             foreach (var root in roots.ToArray()) Walk(root.transform, 0, false);
-            return found.Select((item, index) => (item, index)).OrderBy(p => p.item.order).ThenBy(p => p.index).Select(p => p.item.graphic).ToList();
+            return found.Select((item, index) => (item, index)).OrderBy(p => p.item.order).ThenBy(p => p.index).Select(p => p.item).ToList();
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace UnityEngine
             var order = DrawOrder();
             for (int i = order.Count - 1; i >= 0; i--)
             {
-                var g = order[i];
+                var g = order[i].graphic;
                 if (g.raycastTarget && g.canvas.GetComponent<GraphicRaycaster>() is { enabled: true } && Inside(g.rectTransform, point) && !Clipped(g.transform, point)
                     && !Ancestors(g.transform).SelectMany(t => t.gameObject.components.OfType<CanvasGroup>()).Any(group => group.enabled && !group.blocksRaycasts))
                     return g.gameObject;
