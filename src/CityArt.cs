@@ -11,17 +11,7 @@ public sealed class CityArt : ShapeGraphic
 {
     // A circle of radius r in width units; the height is scaled by the rect's aspect so it stays
     // round.
-    void Disc(float x, float y, float r, Color c)
-    {
-        int first = mesh.currentVertCount;
-        mesh.AddVert(P(x, y), c, Vector2.zero);
-        for (int i = 0; i <= 40; i++)
-        {
-            float a = i * Mathf.PI / 20;
-            mesh.AddVert(P(x + Mathf.Cos(a) * r, y + Mathf.Sin(a) * r * area.width / area.height), c, Vector2.zero);
-            if (i > 0) mesh.AddTriangle(first, first + i, first + i + 1);
-        }
-    }
+    void Disc(float x, float y, float r, Color c) => Oval(x, y, r, r * area.width / area.height, c);
     void Box(float x, float y, float w, float h, Color c) => Poly(c, new(x, y), new(x, y + h), new(x + w, y + h), new(x + w, y));
     protected override void OnPopulateMesh(VertexHelper v)
     {
