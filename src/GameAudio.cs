@@ -32,7 +32,7 @@ public static class GameAudio
         line.Contains("ساختمان") ? "build" :
         line.Contains("اجاره") ? "rent" :
         line.Contains("خرید") ? "buy" :
-        line.Contains("مالیات") || line.Contains("اعتبار") || line.Contains("گرفت") || line.Contains("پرداخت") || line.Contains("رهن") ? "money" : "event");
+        line.Contains("مالیات") || line.Contains("گرفت") || line.Contains("پرداخت") || line.Contains("رهن") ? "money" : "event");
     static AudioClip Make(string name)
     {
         // Pitch glides from one frequency to the other (Hz) over the length (seconds); noise 0..1

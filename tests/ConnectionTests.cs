@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
@@ -16,12 +15,7 @@ public class ConnectionTests
     {
         var p = Game.Start(server: o => { o.LatestCode = 19; o.LatestName = "0.9.4"; });
         p.See("نسخه 0.9.4 آماده دریافت است.");
-        var output = Console.Out;
-        var printed = new StringWriter();
-        Console.SetOut(printed);
-        try { p.Press("دریافت و نصب به‌روزرسانی"); }
-        finally { Console.SetOut(output); }
-        Assert.Contains("[open] http://127.0.0.1:" + Game.Options.Port + "/#desktop", printed.ToString());
+        Assert.Contains("[open] http://127.0.0.1:" + Game.Options.Port + "/#desktop", Game.Output(() => p.Press("دریافت و نصب به‌روزرسانی")));
         p.See("نسخه مخصوص رایانه را از بخش دانلود دریافت و جایگزین کنید.");
         p.Press(Later);
         p.See("ورود و ادامه بازی");

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Newtonsoft.Json.Linq;
 using UnityEngine.UI;
 using Xunit;
@@ -20,12 +18,7 @@ public class RoomTests
         var room = Game.Room;
         Assert.Equal("classic", room.Mode);
         Assert.True(p.Shows(Persian.Digits(room.Id)) && p.Shows("رمز ورود: " + room.Password));
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
-        try { p.Press("کپی دعوت\u200Cنامه"); }
-        finally { Console.SetOut(console); }
-        Assert.Contains("[copied] مونوپلی در ایران | کد اتاق: " + room.Id + " | رمز: " + room.Password, output.ToString());
+        Assert.Contains("[copied] مونوپلی در ایران | کد اتاق: " + room.Id + " | رمز: " + room.Password, Game.Output(() => p.Press("کپی دعوت\u200Cنامه")));
         p.See("دعوت\u200Cنامه کپی شد.");
         Assert.False(p.Enabled("شروع بازی"));
         new Device().Send("POST", "/api/join", new JObject { ["roomId"] = room.Id, ["password"] = room.Password });
