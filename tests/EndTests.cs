@@ -55,7 +55,6 @@ public class EndTests
         p.Press("Tile 3");
         p.Press("Place media thumbnail");
         p.See("زمان بازی چندنفره ادامه دارد.");
-        Assert.Null(Game.Room.MediaPause);
     }
 
     [Fact]

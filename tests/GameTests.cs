@@ -196,6 +196,7 @@ public class GameTests
     {
         var p = Game.Start().Home().Solo();
         foreach (int tile in new[] { 5, 15, 12, 28 }) Game.Room.Deeds[tile] = new() { Owner = Game.Room.Players[0].Id, Mortgaged = tile == 28 };
+        Game.Room.Dice = new[] { 3, 4 };
         void Open(int tile, params string[] texts)
         {
             p.Press("Tile " + tile);
@@ -204,7 +205,7 @@ public class GameTests
             p.Press("بازگشت");
         }
         Open(5, "اجاره فعلی: ۵۰ اعتبار", "با ۱، ۲، ۳ یا ۴ ایستگاه فعال");
-        Open(12, "اجاره فعلی: ۱۰ × مجموع تاس", "اجاره پایه: ۴ برابر مجموع تاس");
+        Open(12, "اجاره فعلی: ۱۰ × مجموع تاس (آخرین تاس: ۷)", "اجاره پایه: ۴ برابر مجموع تاس");
         Open(28, "اجاره فعلی: ۰ اعتبار — در رهن بانک", "آزادسازی • ۸۳");
         Open(35, "مالک: بانک", "هنوز مالک ندارد");
     }

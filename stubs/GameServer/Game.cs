@@ -602,7 +602,8 @@ public sealed partial class Server
         var t = Data.Board[tile];
         var deed = room.Deeds[tile];
         var building = t.Kind == "property" ? Data.BuildingRents(t) : new int[5];
-        int current = Rent(room, tile);
+        // The client reads a utility's current rent as the last dice total.
+        int current = t.Kind == "utility" ? room.Dice[0] + room.Dice[1] : Rent(room, tile);
         int? next = t.Kind == "property" && deed.Level < 5 ? building[deed.Level] : null;
         return new { tile, baseRent = t.Rent, currentRent = current, multiplier = Multiplier(room, tile), buildingRents = building, nextRent = next, nextIncrease = next - current ?? 0 };
     }

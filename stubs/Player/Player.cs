@@ -132,8 +132,7 @@ public sealed class Player
         for (int i = 0; i <= 12; i++)
         {
             float spread = 100 * Mathf.Lerp(1, factor, i / 12f), before = 100 * Mathf.Lerp(1, factor, (i - 1) / 12f);
-            var phase = i == 0 ? TouchPhase.Began : i == 12 ? TouchPhase.Ended : TouchPhase.Moved;
-            frames.Add(new[] { -1, 1 }.Select((side, finger) => new Touch { fingerId = finger, phase = phase, position = center + new Vector2(side * spread, 0), deltaPosition = i == 0 ? Vector2.zero : new Vector2(side * (spread - before), 0) }).ToArray());
+            frames.Add(new[] { -1, 1 }.Select(side => new Touch { position = center + new Vector2(side * spread, 0), deltaPosition = i == 0 ? Vector2.zero : new Vector2(side * (spread - before), 0) }).ToArray());
         }
         Host.Touches(frames);
     }

@@ -260,7 +260,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get => parentTransform; set => SetParent(value, true); }
+        public Transform parent => parentTransform;
         public virtual Vector3 localPosition { get => position3; set => position3 = value; }
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];

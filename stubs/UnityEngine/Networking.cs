@@ -9,16 +9,15 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { Success, ConnectionError, ProtocolError }
         static readonly HttpClient client = new() { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
         readonly Dictionary<string, string> headers = new();
         readonly CancellationTokenSource cancel = new();
         Task<HttpResponseMessage> sending;
         byte[] received;
         Task<byte[]> reading;
+        readonly string url, method;
 
-        public string url { get; set; }
-        public string method { get; set; }
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }

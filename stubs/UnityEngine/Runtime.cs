@@ -18,7 +18,7 @@ namespace UnityEngine
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
     }
 
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+    public enum ScreenOrientation { AutoRotation }
 
     public static class SleepTimeout
     {
@@ -70,7 +70,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.Error.WriteLine(message);
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
@@ -161,9 +160,9 @@ namespace UnityEngine
     public sealed class Font : Object { }
 
     public enum TextureFormat { RGBA32 = 4 }
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum SpriteMeshType { FullRect, Tight }
+    public enum TextureWrapMode { Repeat }
+    public enum FilterMode { Bilinear }
+    public enum SpriteMeshType { FullRect }
 
     public class Texture : Object
     {
@@ -207,16 +206,12 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) => new();
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position, deltaPosition;
-        public TouchPhase phase;
     }
 
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+    public enum TouchScreenKeyboardType { NumberPad }
 
     public static class Input
     {

@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public sealed class Canvas : Behaviour
     {
@@ -26,8 +26,8 @@ namespace UnityEngine
         public bool interactable { get; set; } = true;
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Bold }
+    public enum TextAnchor { MiddleLeft, MiddleCenter, MiddleRight }
     public enum HorizontalWrapMode { Wrap, Overflow }
     public enum VerticalWrapMode { Truncate, Overflow }
 
@@ -121,9 +121,6 @@ namespace UnityEngine.EventSystems
     {
         protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
-        protected virtual void OnDisable() { }
-        protected virtual void OnDestroy() { }
         protected virtual void OnRectTransformDimensionsChange() { }
         public virtual bool IsActive() => isActiveAndEnabled;
     }
@@ -134,12 +131,9 @@ namespace UnityEngine.EventSystems
     /// </summary>
     public class EventSystem : UIBehaviour
     {
-        public static EventSystem current { get; set; }
         internal static readonly Queue<Vector2> taps = new();
         GameObject pressed, pressedClick;
         PointerEventData press;
-
-        protected override void OnEnable() => current = this;
 
         /// <summary>
         /// The nearest object from the target up that has an enabled handler of this kind.
@@ -175,20 +169,18 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public abstract class BaseInputModule : UIBehaviour { }
-    public class StandaloneInputModule : BaseInputModule { }
-    public abstract class BaseRaycaster : UIBehaviour { }
+    public class StandaloneInputModule : UIBehaviour { }
 }
 
 namespace UnityEngine.UI
 {
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScaleMode { ConstantPixelSize }
         public ScaleMode uiScaleMode { get; set; }
     }
 
-    public class GraphicRaycaster : BaseRaycaster { }
+    public class GraphicRaycaster : UIBehaviour { }
 
     /// <summary>
     /// Collects the vertices a graphic produces; the engine here keeps them rather than drawing.
@@ -247,7 +239,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Sliced }
         public Sprite sprite { get; set; }
         public Type type { get; set; }
     }
@@ -310,7 +302,7 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+        public enum LineType { SingleLine }
         public class OnChangeEvent : UnityEvent<string> { }
         string value = "";
         public Text textComponent { get; set; }
@@ -344,7 +336,7 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
+        public enum Direction { LeftToRight }
         public class SliderEvent : UnityEvent<float> { }
         float low, high = 1, current;
         public RectTransform fillRect { get; set; }
@@ -375,7 +367,7 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum MovementType { Clamped }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; }
@@ -400,9 +392,7 @@ namespace UnityEngine.UI
         public bool showMaskGraphic { get; set; } = true;
     }
 
-    public abstract class BaseMeshEffect : UIBehaviour { }
-
-    public class Shadow : BaseMeshEffect
+    public class Shadow : UIBehaviour
     {
         public Color effectColor { get; set; } = new(0, 0, 0, .5f);
         public Vector2 effectDistance { get; set; } = new(1, -1);

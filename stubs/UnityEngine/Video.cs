@@ -5,9 +5,9 @@ using UnityEngine.Networking;
 
 namespace UnityEngine.Video
 {
-    public enum VideoSource { VideoClip, Url }
-    public enum VideoAudioOutputMode { None, AudioSource, Direct, APIOnly }
-    public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
+    public enum VideoSource { Url }
+    public enum VideoAudioOutputMode { Direct }
+    public enum VideoRenderMode { RenderTexture }
 
     public sealed class VideoPlayer : Behaviour
     {
