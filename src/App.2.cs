@@ -94,13 +94,13 @@ public sealed partial class App: MonoBehaviour{
    }else Label(overlay,kind=="station"?"با ۱، ۲، ۳ یا ۴ ایستگاه فعال: ۲۵، ۵۰، ۱۰۰ یا ۲۰۰ اعتبار.":"با یک تأسیسات فعال: ۴ برابر تاس؛ با دو تأسیسات: ۱۰ برابر تاس. اجاره با تاس همان ورود محاسبه می\u200Cشود.",70,570,860,200,31,ink,TextAnchor.MiddleCenter);
    if(mine){if(property){Button(overlay,"ساخت خانه / هتل",70,1110,410,70,()=>PropertyAct("build"),true,IsMyTurn());Button(overlay,"فروش ساختمان",500,1110,430,70,()=>PropertyAct("sell"),false,IsMyTurn());}
     // The redeem price is rounded up from 55% of the price: 150 becomes 82.5, shown as 83.
-    Button(overlay,B(deed,"mortgaged")?"آزادسازی • "+Persian.Digits((int)Math.Ceiling(I(t,"price")*.55)):"رهن به بانک",70,1200,410,70,()=>ConfirmMortgage(index),false,IsMyTurn());Button(overlay,"پیشنهاد معامله",500,1200,430,70,TradeDialog,false,true);}
+    Button(overlay,B(deed,"mortgaged")?"آزادسازی • "+Persian.Digits((int)Math.Ceiling(I(t,"price")*.55m)):"رهن به بانک",70,1200,410,70,()=>ConfirmMortgage(index),false,IsMyTurn());Button(overlay,"پیشنهاد معامله",500,1200,430,70,TradeDialog,false,true);}
   }else Label(overlay,kind=="start"?"با عبور از آغاز، ۲۰۰ اعتبار دریافت می\u200Cکنید.":kind=="tax"?"مالیات این خانه: "+Persian.Digits(index==4?200:100)+" اعتبار":kind=="card"?"یک رویداد تصادفی، داستان شهر را تغییر می\u200Cدهد.":kind=="gojail"?"مستقیم به زندان می\u200Cروید.\nعبور از آغاز جایزه ندارد.":kind=="jail"?"ملاقات آزاد است.\nبرای خروج از زندان: جفت، کارت یا ۵۰ اعتبار.":"استراحت در پارک؛ بدون هزینه.",70,585,860,350,35,ink,TextAnchor.MiddleCenter);}
  /// <summary>
  /// Mortgaging is sent straight away. Only redeeming, which costs money, asks for confirmation.
  /// </summary>
  void ConfirmMortgage(int index){if(!B(room["deeds"]?[index.ToString()],"mortgaged")){PropertyAct("mortgage");return;}
-  Modal("آزادسازی رهن",true);int amount=(int)Math.Ceiling(I(board[index],"price")*.55);Label(overlay,"برای آزادسازی «" +S(board[index],"name")+"»، "+Persian.Digits(amount)+" از پول بازی شما کم می\u200Cشود.",70,300,860,240,35,ink,TextAnchor.MiddleCenter);
+  Modal("آزادسازی رهن",true);int amount=(int)Math.Ceiling(I(board[index],"price")*.55m);Label(overlay,"برای آزادسازی «" +S(board[index],"name")+"»، "+Persian.Digits(amount)+" از پول بازی شما کم می\u200Cشود.",70,300,860,240,35,ink,TextAnchor.MiddleCenter);
   Button(overlay,"تأیید و پرداخت",70,850,860,100,()=>{selected=index;PropertyAct("mortgage");},true,IsMyTurn());}
  /// <summary>
  /// The tile comes from selected, so it must be set before this is called.

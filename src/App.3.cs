@@ -27,6 +27,7 @@ namespace Jaltador
             // was current when it was sent.
             int epoch = mutationEpoch;
             int readId = write ? 0 : ++readSequence;
+            bool released = false;
             // Game action posts never show the loading overlay.
             bool loading = announce && !path.EndsWith("/action");
             if (loading) ShowLoading();
@@ -45,9 +46,10 @@ namespace Jaltador
                 // it is still running then.
                 yield return BoundedRequest(req, write ? 16 : 9);
                 // Flags are cleared before the callback runs so the callback can start another
-                // request; the finally block repeats this for paths that leave early.
+                // request; the finally block does this only for paths that leave before here.
                 if (write) busy = false; else polling = false;
                 if (loading) HideLoading();
+                released = true;
                 if (updateBlocking) yield break;
                 // A read is dropped if a write started after it or a newer read replaced it, so an
                 // older poll never overwrites fresher state.
@@ -97,8 +99,11 @@ namespace Jaltador
             }
             finally
             {
-                if (write) busy = false; else polling = false;
-                if (loading) HideLoading();
+                if (!released)
+                {
+                    if (write) busy = false; else polling = false;
+                    if (loading) HideLoading();
+                }
             }
         }
         void Modal(string title, bool back = true)

@@ -31,9 +31,9 @@ public sealed partial class App : MonoBehaviour
             if (mediaImages.Count >= 3)
             {
                 string remove = null;
-                // The cache holds at most three textures. The one on screen (mediaPath) is never
-                // evicted, so at least one other key is always found to drop.
-                foreach (var key in mediaImages.Keys) if (key != mediaPath) { remove = key; break; }
+                // The cache holds at most three textures. The ones on screen (mediaPath and
+                // thumbnailPath) are never evicted, so another key is always found to drop.
+                foreach (var key in mediaImages.Keys) if (key != mediaPath && key != thumbnailPath) { remove = key; break; }
                 if (remove != null) { Destroy(mediaImages[remove]); mediaImages.Remove(remove); }
             }
             mediaImages[path] = texture;
@@ -49,6 +49,7 @@ public sealed partial class App : MonoBehaviour
     }
     IEnumerator MediaThumbnail(RectTransform frame, string path)
     {
+        thumbnailPath = path;
         yield return LoadMediaImage(path, image =>
         {
             // The frame or texture may be gone by the time the load ends.

@@ -38,7 +38,7 @@ namespace Jaltador
         private readonly Queue<string> eventNotices = new Queue<string>();
         private string eventRoom = "";
         private readonly Dictionary<string, Texture2D> mediaImages = new Dictionary<string, Texture2D>();
-        private string mediaRoom = "", mediaPath = "";
+        private string mediaRoom = "", mediaPath = "", thumbnailPath = "";
         private readonly string[] onboardingTitles = {
             "درود؛ به مونوپلی در ایران خوش آمدید",
             "سفر را از تهران آغاز کنید",

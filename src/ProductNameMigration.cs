@@ -38,6 +38,9 @@ static class ProductNameMigration
     static void Migrate()
     {
         try { CopyWindowsPreferences(Application.companyName, OldName, Application.productName); }
+        // Without the registry library, as on platforms other than Windows, there is nothing to
+        // carry over.
+        catch (DllNotFoundException) { }
         catch (Exception e)
         {
             Debug.LogError("Could not preserve previous app preferences: " + e.Message);

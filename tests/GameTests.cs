@@ -195,7 +195,7 @@ public class GameTests
     public void TileDetailsFollowStationUtilityMortgageAndBank()
     {
         var p = Game.Start().Home().Solo();
-        foreach (int tile in new[] { 5, 15, 12, 28 }) Game.Room.Deeds[tile] = new() { Owner = Game.Room.Players[0].Id, Mortgaged = tile == 28 };
+        foreach (int tile in new[] { 5, 15, 12, 28, 6 }) Game.Room.Deeds[tile] = new() { Owner = Game.Room.Players[0].Id, Mortgaged = tile is 28 or 6 };
         Game.Room.Dice = new[] { 3, 4 };
         void Open(int tile, params string[] texts)
         {
@@ -208,6 +208,12 @@ public class GameTests
         Open(12, "اجاره فعلی: ۱۰ × مجموع تاس (آخرین تاس: ۷)", "اجاره پایه: ۴ برابر مجموع تاس");
         Open(28, "اجاره فعلی: ۰ اعتبار — در رهن بانک", "آزادسازی • ۸۳");
         Open(35, "مالک: بانک", "هنوز مالک ندارد");
+        p.Press("Tile 6");
+        p.Press("آزادسازی • ۵۵");
+        p.See("۵۵ از پول بازی شما کم می\u200Cشود");
+        p.Press("تأیید و پرداخت");
+        p.Until(() => !Game.Room.Deeds[6].Mortgaged);
+        Assert.Equal(1500 - 55, Game.Room.Players[0].Cash);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -55,6 +56,22 @@ public class StartTests
         p.See("ورود و ادامه بازی");
         foreach (var value in new[] { "onboarding-v1", "soundVolume" }) Assert.True(File.Exists(Path.Combine(company, "Jaltador", value)));
         Assert.False(Directory.Exists(Path.Combine(company, "Jaltador.migrating")));
+    }
+
+    [Fact]
+    public void StartsWhereTheRegistryLibraryIsAbsent()
+    {
+        Game.Start();
+        string build = AppContext.BaseDirectory, folder = Directory.CreateTempSubdirectory().FullName;
+        foreach (var file in Directory.GetFiles(build)) if (Path.GetFileName(file) != "advapi32.dll.so") File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+        foreach (var directory in Directory.GetDirectories(build)) Directory.CreateSymbolicLink(Path.Combine(folder, Path.GetFileName(directory)), directory);
+        using var player = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(folder, "Player.dll")]) { RedirectStandardInput = true, RedirectStandardOutput = true });
+        player.StandardInput.Write("wait 3\nscreen\n");
+        player.StandardInput.Close();
+        string screen = player.StandardOutput.ReadToEnd();
+        player.WaitForExit();
+        Assert.Equal(0, player.ExitCode);
+        Assert.Contains("(ورود و ادامه بازی)", screen);
     }
 
     [Fact]

@@ -567,7 +567,7 @@ public sealed partial class Server
             Log(room, p.Name + " «" + t.Name + "» را در رهن بانک گذاشت");
             return;
         }
-        int cost = (int)Math.Ceiling(t.Price * 0.55);
+        int cost = (int)Math.Ceiling(t.Price * 0.55m);
         if (p.Cash < cost) throw Fail("پول کافی برای آزادسازی ندارید.");
         deed.Mortgaged = false;
         p.Cash -= cost;
