@@ -350,7 +350,7 @@ namespace Jaltador
    if(count<=0)return;
    // With more than three cards the stack is 20px shorter to leave room for the count label.
    float size=(landscape?83:68)-(count>3?20:0);
-   if(count>3){var label=Label(card,Persian.Digits(count),8,48+size,36,20,ClientVersionCode,gold,TextAnchor.MiddleCenter);label.resizeTextForBestFit=false;label.fontSize=16;}
+   if(count>3){var label=Label(card,Persian.Digits(count),8,48+size,36,20,18,gold,TextAnchor.MiddleCenter);label.resizeTextForBestFit=false;label.fontSize=16;}
    var viewport=Rect("Jail free cards",card,8,48,36,size);
    viewport.gameObject.AddComponent<Image>().color=new Color(0,0,0,.12f);
    viewport.gameObject.AddComponent<RectMask2D>();

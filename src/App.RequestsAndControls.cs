@@ -266,7 +266,7 @@ namespace Jaltador
             var t = Rect(value, p, x, y, w, h).gameObject.AddComponent<Text>();
             t.font = font; SetText(t, value); t.fontSize = size + 2; t.fontStyle = FontStyle.Bold; t.color = color; t.alignment = align;
             t.supportRichText = false; t.raycastTarget = false; t.horizontalOverflow = HorizontalWrapMode.Wrap; t.verticalOverflow = VerticalWrapMode.Truncate;
-            t.resizeTextForBestFit = true; t.resizeTextMinSize = ClientVersionCode; t.resizeTextMaxSize = size + 2;
+            t.resizeTextForBestFit = true; t.resizeTextMinSize = 18; t.resizeTextMaxSize = size + 2;
             if (p.name != "Board event notice") NastaliqOverlay.Set(t, value);
             return t;
         }

@@ -333,7 +333,7 @@ namespace Jaltador
             afterVersion = ready;
             updateMessage = "در حال بررسی نسخه برنامه…";
             UpdatePage();
-            using var req = UnityWebRequest.Get(endpoint + "/api/app/version?installed=" + ClientVersionCode + "&channel=legacy");
+            using var req = UnityWebRequest.Get(endpoint + "/api/app/version?installed=" + ClientVersionCode + "&channel=" + UpdateChannel);
             req.timeout = 12;
             if (!string.IsNullOrEmpty(token)) req.SetRequestHeader("Authorization", "Bearer " + token);
             req.SetRequestHeader("Cache-Control", "no-cache");

@@ -50,7 +50,7 @@ namespace Jaltador
         bool presenting;
         float focusStarted;
         Text playerTurnTimer;
-        const int ClientVersionCode = 18;
+        const int ClientVersionCode = ReleaseInfo.Code;
         const string UpdateChannel = "legacy";
         bool versionDeferred, updateBlocking, updateMandatory, updateDownloading, updateVerified;
         bool awaitInstallPermission;
