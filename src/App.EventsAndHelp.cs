@@ -152,7 +152,7 @@ namespace Jaltador
    // The trade recipient gets the response modal unless a trade modal is already open.
    if(room?["trade"] is JObject trade && S(trade,"to")==UserId() && liveModal!="trade") TradeResponse(trade);
   }
-  void UpdateEnhancements()
+  void UpdateTimersAndChecks()
   {
    MaybeFinishTurn();
    // Server time is UtcNow plus serverOffset; the remaining seconds stop at zero.

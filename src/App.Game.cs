@@ -23,9 +23,9 @@ public sealed partial class App: MonoBehaviour{
   for(int i=0;i<players.Count;i++){float cw=wide?(columnWidth-12)/2:(width-60-12*(players.Count-1))/players.Count,ch=wide?280:480;
    // In the wide layout, i%2 picks the column and i/2 picks the row. Each row step is 292, which
    // is the 280 card height plus a 12 gap.
-   float cx=wide?columnX+i%2*(cw+12):30+i*(cw+12),c=wide?85+i/2*292:85;bool current=S(players[i],"id")==S(turn,"id");Color tint=Hex(colors[i%4]);
-   RectTransform card=Panel(page,cx,c,cw,ch,Color.Lerp(bg,tint,current?.48f:.27f));card.gameObject.name="Player card "+i;
-   AnimatePlayerCard(card,S(players[i],"id"),cx,c,cw,ch);
+   float cx=wide?columnX+i%2*(cw+12):30+i*(cw+12),cy=wide?85+i/2*292:85;bool current=S(players[i],"id")==S(turn,"id");Color tint=Hex(colors[i%4]);
+   RectTransform card=Panel(page,cx,cy,cw,ch,Color.Lerp(bg,tint,current?.48f:.27f));card.gameObject.name="Player card "+i;
+   AnimatePlayerCard(card,S(players[i],"id"),cx,cy,cw,ch);
    card.gameObject.AddComponent<Button>().onClick.AddListener(ChatMenu);Panel(card,0,0,cw,current?7:3,tint);
    float avatar=Mathf.Min(cw-16,wide?110:294)*.875f;AvatarView(card,I(players[i],"avatar"),(cw-avatar)/2,12,avatar,ChatMenu);JailCardStack(card,I(players[i],"jailCards"),wide);
    float ix=cw*.15f,iw=cw*.7f,iy=avatar+20;Label(card,S(players[i],"name")+(B(players[i],"out")?" • خارج":""),ix,iy,iw,wide?40:60,wide?29:40,B(players[i],"out")?muted:ink,TextAnchor.MiddleCenter);

@@ -259,8 +259,8 @@ public sealed partial class App : MonoBehaviour
     {
         var tiles = loser["transferredTiles"] as JArray; if (tiles == null || tiles.Count == 0) yield break;
         int from = players.ToList().FindIndex(p => S(p, "id") == S(loser, "id")); int to = players.ToList().FindIndex(p => S(p, "id") == S(loser, "creditorId")); if (from < 0 || to < 0) yield break;
-        var source = page.Find("Player card " + to) as RectTransform; var start0 = page.Find("Player card " + from) as RectTransform; if (!source || !start0) yield break;
-        var boxes = new List<RectTransform>(); var start = start0.anchoredPosition; var end = source.anchoredPosition;
+        var creditorCard = page.Find("Player card " + to) as RectTransform; var loserCard = page.Find("Player card " + from) as RectTransform; if (!creditorCard || !loserCard) yield break;
+        var boxes = new List<RectTransform>(); var start = loserCard.anchoredPosition; var end = creditorCard.anchoredPosition;
         var banner = Panel(stage, noticeX, noticeY, noticeWidth, noticeHeight, panel);
         banner.name = "Asset transfer notice"; var announceCanvas = banner.gameObject.AddComponent<Canvas>(); announceCanvas.overrideSorting = true; announceCanvas.sortingOrder = 26;
         banner.gameObject.AddComponent<CanvasGroup>().blocksRaycasts = false;

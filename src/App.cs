@@ -168,7 +168,7 @@ namespace Jaltador
             // Keeps the screen awake only during a match in progress.
             Screen.sleepTimeout = room != null && S(room, "status") == "playing" ? SleepTimeout.NeverSleep : SleepTimeout.SystemSetting;
             UpdateTurnReminders();
-            UpdateEnhancements();
+            UpdateTimersAndChecks();
             // Scope priority is media viewer, then loading screen, then modal.
             NastaliqOverlay.SetModalScope(mediaRoot ? mediaRoot : (loadRoot ? loadRoot : overlay));
         }
