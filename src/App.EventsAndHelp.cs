@@ -131,7 +131,7 @@ namespace Jaltador
     float progress=Mathf.Clamp01((elapsed-1.5f)/3.5f);
     box.anchoredPosition=new Vector2(x,-Mathf.Lerp(start,layoutHeight-height-12,progress*progress));
     // Fades in over 0.18s and out over the last second.
-    group.alpha=Mathf.Clamp01(elapsed/.18f)*(1-Mathf.Clamp01((elapsed-4)/1));
+    group.alpha=Mathf.Clamp01(elapsed/.18f)*(1-Mathf.Clamp01(elapsed-4));
     elapsed+=Mathf.Min(Time.unscaledDeltaTime,.05f);
     yield return null;
    }

@@ -81,7 +81,7 @@ public sealed partial class App : MonoBehaviour {
     }
   }
 
-  System.Collections.IEnumerator RewardAnimation(int amount) {
+  IEnumerator RewardAnimation(int amount) {
     yield return null;
     float x = (stage.sizeDelta.x - 540) / 2;
     var reward = Panel(stage, x, 260, 540, 150, gold); reward.name = "Readable reward";
@@ -142,7 +142,7 @@ public sealed partial class App : MonoBehaviour {
   /// </summary>
   int ArtIndex(JToken tile) { var k = S(tile,"kind"); return k == "card" ? (IsChance(I(tile,"index")) ? 0 : 5) : k == "station" ? 1 : k == "utility" ? (I(tile,"index") == 12 ? 3 : 2) : k == "tax" ? 4 : k == "jail" ? 6 : k == "park" ? 7 : k == "gojail" ? 8 : k == "start" ? 10 : 9; }
   Slider SliderAt(Transform parent, float x, float y, float width, float min, float max, float value, Action<float> changed) {
-    var container = Panel(parent, x, y, width, 90f, new Color(0,0,0,0));
+    var container = Panel(parent, x, y, width, 90f, Color.clear);
     var slider = container.gameObject.AddComponent<Slider>(); slider.minValue = min; slider.maxValue = max; slider.wholeNumbers = true;
     Panel(container, 27f, 37f, width - 54f, 16f, Hex("#09272F"));
     var area = Rect("Slider fill area", container, 27f, 37f, width - 54f, 16f);

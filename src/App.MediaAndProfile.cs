@@ -98,7 +98,7 @@ public sealed partial class App : MonoBehaviour
         mediaRoot.gameObject.AddComponent<GraphicRaycaster>();
         Button(mediaRoot, "بستن", 25, 20, 185, 75, ClosePlaceMedia);
         var title = Label(mediaRoot, S(board[tile], "name"), 230, 20, stage.sizeDelta.x - 260, 75, 34, gold, TextAnchor.MiddleCenter);
-        title.rectTransform.anchorMax = new Vector2(1, 1); title.rectTransform.offsetMin = new Vector2(230, -95); title.rectTransform.offsetMax = new Vector2(-30, -20);
+        title.rectTransform.anchorMax = Vector2.one; title.rectTransform.offsetMin = new Vector2(230, -95); title.rectTransform.offsetMax = new Vector2(-30, -20);
         var frame = Panel(mediaRoot, 20, 115, stage.sizeDelta.x - 40, layoutHeight - 225, Color.black);
         frame.anchorMin=Vector2.zero; frame.anchorMax=Vector2.one; frame.offsetMin=new Vector2(20,110); frame.offsetMax=new Vector2(-20,-115);
         frame.gameObject.AddComponent<RectMask2D>();
@@ -109,7 +109,7 @@ public sealed partial class App : MonoBehaviour
         gesture.Picture = picture;
         gesture.ZoomEnabled = S(item, "kind") == "image";
         var status = Label(mediaRoot, "در حال دریافت رسانه…", 230, layoutHeight - 95, stage.sizeDelta.x - 260, 70, 26, ink, TextAnchor.MiddleCenter);
-        status.rectTransform.anchorMin = new Vector2(0, 0); status.rectTransform.anchorMax = new Vector2(1, 0); status.rectTransform.pivot = new Vector2(0, 0);
+        status.rectTransform.anchorMin = Vector2.zero; status.rectTransform.anchorMax = new Vector2(1, 0); status.rectTransform.pivot = Vector2.zero;
         status.rectTransform.offsetMin = new Vector2(230, 20); status.rectTransform.offsetMax = new Vector2(-20, 90);
         string note = B(room, "solo") ? "زمان بازی متوقف است؛ تماشا زمان کم نمی‌کند." : "زمان بازی چندنفره ادامه دارد.";
         if (S(item, "kind") == "image")

@@ -300,7 +300,7 @@ namespace Jaltador
             {
                 // Keep the native caret synchronized with cursor placement, but
                 // draw the already-shaped Persian text separately.
-                text.color = new Color(0, 0, 0, 0);
+                text.color = Color.clear;
                 input.customCaretColor = true; input.caretColor = ink;
                 var preview = Label(rect, "", 22, 8, w - 44, h - 16, 35, ink, TextAnchor.MiddleRight);
                 // The visible text is reshaped on every edit.
@@ -426,7 +426,7 @@ namespace Jaltador
         void DockButton(Transform parent, float x, float width, int icon, string name, Action action)
         {
             // The clear image still catches taps across the whole slot.
-            var rect = Panel(parent, x, 8, width, 129, new Color(0, 0, 0, 0));
+            var rect = Panel(parent, x, 8, width, 129, Color.clear);
             rect.name = name;
             rect.gameObject.AddComponent<Button>().onClick.AddListener(() => action());
             rect.gameObject.AddComponent<ButtonSound>();
