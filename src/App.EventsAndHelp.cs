@@ -113,11 +113,11 @@ namespace Jaltador
    box.gameObject.name="Falling chat bubble";
    var canvas=box.gameObject.AddComponent<Canvas>(); canvas.overrideSorting=true; canvas.sortingOrder=23;
    var group=box.gameObject.AddComponent<CanvasGroup>(); group.blocksRaycasts=false;
-   var accent=Panel(box,12,12,5,height-24,Hex(colors[index%4]));
-   var speaker=ReadableChat(box,name,25,12,width-40,42,25,Hex("#33555B"));
+   Panel(box,12,12,5,height-24,Hex(colors[index%4]));
+   ReadableChat(box,name,25,12,width-40,42,25,Hex("#33555B"));
    string[] stickers={"معامله کنیم؟","قبوله!","نه، مرسی","سریع\u200Cتر!","تازه\u200Cکاری؟","حیف شد…","عصبانی\u200Cام!"};
    ChatSticker(box,message,24,61,90);
-   var text=ReadableChat(box,stickers[message],124,61,width-142,92,34,bg);
+   ReadableChat(box,stickers[message],124,61,width-142,92,34,bg);
    float elapsed=0;
    while(elapsed<5)
    {

@@ -144,7 +144,7 @@ public sealed partial class App : MonoBehaviour {
   Slider SliderAt(Transform parent, float x, float y, float width, float min, float max, float value, Action<float> changed) {
     var container = Panel(parent, x, y, width, 90f, Color.clear);
     var slider = container.gameObject.AddComponent<Slider>(); slider.minValue = min; slider.maxValue = max; slider.wholeNumbers = true;
-    Panel(container, 27f, 37f, width - 54f, 16f, Hex("#09272F"));
+    Panel(container, 27f, 37f, width - 54f, 16f, bg);
     var area = Rect("Slider fill area", container, 27f, 37f, width - 54f, 16f);
     // A zero size lets the Slider drive the fill through its anchors.
     var fill = Panel(area, 0, 0, width - 54f, 16f, gold); fill.pivot = new Vector2(.5f,.5f); fill.sizeDelta = Vector2.zero; fill.anchoredPosition = Vector2.zero; slider.fillRect = fill;
